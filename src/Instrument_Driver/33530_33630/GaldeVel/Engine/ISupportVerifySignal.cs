@@ -1,0 +1,7 @@
+namespace SolleTix.Engine
+{
+	internal interface ISupportVerifySignal
+	{
+		void VerifySignal(VerifyResultCollection result, SignalProperties sigProp);
+	}
+}

@@ -1,0 +1,9 @@
+namespace SolleTix
+{
+	internal interface IPBPersist
+	{
+		bool IsDirty{get;}
+		void CleanDirt();
+		void SetDirty();
+	}
+}

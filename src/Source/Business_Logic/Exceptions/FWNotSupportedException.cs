@@ -1,0 +1,10 @@
+namespace SolleTix.Engine.Exceptions {
+    public class FWNotSupportedException : TallalorPBException {
+        private static string MakeMessage(string minFWVersion){
+            return StringResource.AppNeedFWVersion + StringResource.Space + minFWVersion + StringResource.Space + StringResource.OrLater;
+        }
+
+        public FWNotSupportedException(string minFWVersion) : base(StringResource.FWNotSupport, FWNotSupportedException.MakeMessage(minFWVersion)) {
+        }
+    }
+}

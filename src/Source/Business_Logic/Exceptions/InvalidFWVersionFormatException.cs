@@ -1,0 +1,9 @@
+namespace SolleTix.Engine.Exceptions {
+    public class InvalidVersionFormatException : TallalorPBException {
+        public InvalidVersionFormatException() : base(StringResource.InvalidFWVersionFormat, StringResource.InvalidFWVersionFormat) {
+        }
+
+        public InvalidVersionFormatException(string message) : base(StringResource.InvalidFWVersionFormat, message) {
+        }
+    }
+}

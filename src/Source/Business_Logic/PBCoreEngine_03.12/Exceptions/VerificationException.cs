@@ -1,0 +1,6 @@
+namespace SolleTix.Engine.Exceptions {
+    public class VerificationException : TallalorPBException {
+        public VerificationException(string message) : base("Verificaton", message) {
+        }
+    }
+}
