@@ -305,5 +305,6 @@ namespace SolleTix.Engine
             get { return FullWidthSec; }
         }
 
+        private IQData _data;
     }
 }

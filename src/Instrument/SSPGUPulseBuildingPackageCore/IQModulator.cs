@@ -600,6 +600,234 @@ namespace SolleTix.Engine
     }
     #endregion
 
+    #region IQModulator_FM_Chirp
+    [Serializable]
+    public class IQModulator_FM_Chirp : IQModulator_FM, ISerializable
+    {
+        double _deviationHz;
+        MireRia.FMChirpDeviationType _direction;
+
+        public IQModulator_FM_Chirp()
+            : base()
+        {
+            _deviationHz = 0;
+            _direction = MireRia.FMChirpDeviationType.Ascending;
+        }
+
+        public IQModulator_FM_Chirp(double deviationHz, MireRia.FMChirpDeviationType direction)
+            : base()
+        {
+            DeviationHz = deviationHz;
+            _direction = direction;
+        }
+
+        public IQModulator_FM_Chirp(SerializationInfo info, StreamingContext context)
+        {
+            try
+            {
+                _deviationHz = info.GetDouble("Deviation");
+                _direction = (MireRia.FMChirpDeviationType)info.GetValue("Direction", typeof(MireRia.FMChirpDeviationType));
+            }
+            catch
+            {
+                _deviationHz = 0;
+                _direction = MireRia.FMChirpDeviationType.Ascending;
+            }
+        }
+
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("Deviation", _deviationHz);
+            info.AddValue("Direction", _direction);
+        }
+
+        public double DeviationHz
+        {
+            get
+            {
+                return _deviationHz;
+            }
+
+            set
+            {
+                if (value < 0 || value > HWLimit.BasebandFreqDev_Max)
+                    throw new SolleTix.Engine.Exceptions.InvalidParameterException(
+                        StringResource.GetChirpDevOutofRangeStr(0, HWLimit.BasebandFreqDev_Max));
+                if (_deviationHz == value)
+                    return;
+                _deviationHz = value;
+                SetDirty();
+            }
+        }
+
+        public MireRia.FMChirpDeviationType Direction
+        {
+            get
+            {
+                return _direction;
+            }
+
+            set
+            {
+                if (_direction == value)
+                    return;
+                _direction = value;
+                SetDirty();
+            }
+        }
+
+        public double GetChirpRateHzPeruSec(double widthSec)
+        {
+            return DeviationHz / (widthSec * 1e6);
+        }
+
+        public void VerifyChirpRate(double chirpRateHzPeruSec)
+        {
+            if (chirpRateHzPeruSec > HWLimit.ChirpRateHzPerUSec_Max)
+                throw new SolleTix.Engine.Exceptions.InvalidParameterException(
+                    StringResource.GetChirpRangeOutofRangeStr(HWLimit.ChirpRateHzPerUSec_Max));
+        }
+
+        public override IQModulator Clone()
+        {
+            return new IQModulator_FM_Chirp(_deviationHz, _direction);
+        }
+
+        public override bool IsEqualTo(IQModulator mod)
+        {
+            if (!base.IsEqualTo(mod))
+                return false;
+
+            IQModulator_FM_Chirp m = ((IQModulator_FM_Chirp)mod);
+
+            if (m.DeviationHz != DeviationHz || m.Direction != Direction)
+                return false;
+
+            return true;
+        }
+
+        public override IQData Apply(IQData data, double onTransitTimeSec, double offTransitTimeSec)
+        {
+            int onTrans;
+            int offTrans;
+            GetValidOnOffTimeTransit(data.Length, onTransitTimeSec, offTransitTimeSec, data.SamplingRateHz, out onTrans, out offTrans);
+
+            IQData retVal = new IQData(data);
+            int sweepSize = retVal.Length - onTrans - offTrans;
+            double startHz = (Direction == MireRia.FMChirpDeviationType.Ascending) ? -DeviationHz / 2 : DeviationHz / 2;
+            double stepHz = (sweepSize > 1) ? -2 * startHz / (sweepSize - 1) : 0;
+
+            // the rise holds the start frequency and ends at phase 0, where the sweep begins
+            double phase = -2 * Math.PI * startHz * onTrans / data.SamplingRateHz;
+            ApplyOffset(ref retVal, 0, onTrans, startHz, phase, ref phase);
+
+            for (int i = onTrans; i < onTrans + sweepSize; i++)
+            {
+                double expV = Math.Sin(phase);
+                double expI = Math.Cos(phase);
+                double I = retVal.I[i];
+                double Q = retVal.Q[i];
+                retVal.I[i] = I * expI - Q * expV;
+                retVal.Q[i] = Q * expI + I * expV;
+                phase += 2 * Math.PI * (startHz + stepHz * (i - onTrans)) / data.SamplingRateHz;
+            }
+
+            // the fall holds the end frequency
+            ApplyOffset(ref retVal, onTrans + sweepSize, offTrans, -startHz, phase, ref phase);
+            return retVal;
+        }
+
+        protected override IQData Apply(IQData data)
+        {
+            return Apply(data, 0, 0);
+        }
+    }
+    #endregion
+
+    #region IQModulator_PM_Offset
+    [Serializable]
+    public class IQModulator_PM_Offset : IQModulator, ISerializable
+    {
+        double _phaseOffsetRad;
+
+        public IQModulator_PM_Offset()
+            : base()
+        {
+            _phaseOffsetRad = 0;
+        }
+
+        public IQModulator_PM_Offset(double phaseOffsetRad)
+            : base()
+        {
+            _phaseOffsetRad = phaseOffsetRad;
+        }
+
+        public IQModulator_PM_Offset(SerializationInfo info, StreamingContext context)
+        {
+            try
+            {
+                _phaseOffsetRad = info.GetDouble("Phase Offset");
+            }
+            catch
+            {
+                _phaseOffsetRad = 0;
+            }
+        }
+
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("Phase Offset", _phaseOffsetRad);
+        }
+
+        public double PhaseOffsetRad
+        {
+            get
+            {
+                return _phaseOffsetRad;
+            }
+
+            set
+            {
+                if (_phaseOffsetRad == value)
+                    return;
+                _phaseOffsetRad = value;
+                SetDirty();
+            }
+        }
+
+        public override IQModulator Clone()
+        {
+            return new IQModulator_PM_Offset(_phaseOffsetRad);
+        }
+
+        public override bool IsEqualTo(IQModulator mod)
+        {
+            if (!base.IsEqualTo(mod))
+                return false;
+
+            if (((IQModulator_PM_Offset)mod).PhaseOffsetRad != PhaseOffsetRad)
+                return false;
+
+            return true;
+        }
+
+        protected override IQData Apply(IQData data)
+        {
+            IQData retVal = new IQData(data);
+            double expV = Math.Sin(PhaseOffsetRad);
+            double expI = Math.Cos(PhaseOffsetRad);
+            for (int i = 0; i < data.Length; i++)
+            {
+                double I = data.I[i];
+                double Q = data.Q[i];
+                retVal.I[i] = I * expI - Q * expV;
+                retVal.Q[i] = Q * expI + I * expV;
+            }
+            return retVal;
+        }
+    }
+    #endregion
+
     #region IQModulator_FM_Step
     [Serializable]
     public class IQModulator_FM_Step : IQModulator_FM, ISerializable

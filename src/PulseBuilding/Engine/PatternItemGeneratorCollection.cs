@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using SolleTix.Engine.Exceptions;
-using Agilent.TMFramework.StimulusGeneration.Interfaces;
 
 namespace SolleTix.Engine
 {

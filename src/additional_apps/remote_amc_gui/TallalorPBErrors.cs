@@ -253,6 +253,74 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
+	public class CannotFindElementException : TallalorPBException
+	{
+
+		private static string MakeMessage(string name)
+		{
+			return "Cannot find \"" + name + "\" in the library";
+		}
+
+		// Summary:
+		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		public CannotFindElementException(string name)
+			: base(StringResource.CannotFindElement, CannotFindElementException.MakeMessage(name))
+		{
+		}
+	}
+
+
+
+	// Summary:
+	//     Exception class
+	public class NameNotEmptyException : TallalorPBException
+	{
+		// Summary:
+		// Inherited constructor Engine.Exceptions.TallalorPBException
+		public NameNotEmptyException()
+			: base(StringResource.NameNotEmpty, StringResource.NameNotEmpty)
+		{
+		}
+	}
+
+
+
+	// Summary:
+	//     Exception class
+	public class NameAlreadyExistException : TallalorPBException
+	{
+
+		private static string MakeMessage(string name)
+		{
+			return "The name \"" + name + "\" is already in the library";
+		}
+
+		// Summary:
+		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		public NameAlreadyExistException(string name)
+			: base(StringResource.NameAlreadyExist, NameAlreadyExistException.MakeMessage(name))
+		{
+		}
+	}
+
+
+
+	// Summary:
+	//     Exception class
+	public class ObjectAlreadyExistException : TallalorPBException
+	{
+		// Summary:
+		// Inherited constructor Engine.Exceptions.TallalorPBException
+		public ObjectAlreadyExistException()
+			: base(StringResource.ObjectAlreadyExist, StringResource.ObjectAlreadyExist)
+		{
+		}
+	}
+
+
+
+	// Summary:
+	//     Exception class
 	public class ArraySizeMismatchException : InvalidParameterException
 	{
 		// Summary:

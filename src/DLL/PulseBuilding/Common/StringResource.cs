@@ -234,5 +234,11 @@ namespace SolleTix.Engine {
         public static readonly string CannotFindPattern = "Cannot find pattern in the pattern library";
         public static readonly string CannotFindPulse = "Cannot find pulse in the pulse library";
         public static readonly string EmptyPattern = "The Pattern or It's Items are Empty";
+
+        //for name based libraries
+        public static readonly string CannotFindElement = "Cannot Find Element";
+        public static readonly string NameNotEmpty = "Name Cannot be Empty";
+        public static readonly string NameAlreadyExist = "Name Already Exists";
+        public static readonly string ObjectAlreadyExist = "Object Already Exists in the Library";
     }
 }

@@ -384,6 +384,15 @@ namespace SolleTix.Engine
 			return peak;
 		}
 
+		public void Factoring(double factor)
+		{
+			for(long i=0;i<Length;i++)
+			{
+				_i[i]*=factor;
+				_q[i]*=factor;
+			}
+		}
+
 		public PBSegment Clone()
 		{
 			double[] i=(double[])_i.Clone();

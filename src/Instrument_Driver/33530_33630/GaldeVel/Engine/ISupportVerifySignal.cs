@@ -1,7 +1,0 @@
-namespace SolleTix.Engine
-{
-	internal interface ISupportVerifySignal
-	{
-		void VerifySignal(VerifyResultCollection result, SignalProperties sigProp);
-	}
-}
