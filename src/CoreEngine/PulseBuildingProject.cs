@@ -794,6 +794,7 @@ namespace SolleTix.Engine
 		{
 
 			if( base.IsAnyChildDirty() ) return true;
+			if (this.RefPatternLibrary==null) return false;
 			if (this.RefPatternLibrary.IsDirty) return true;
 			if (this.RefPulseLibrary.IsDirty) return true;
 			return false;
@@ -805,6 +806,7 @@ namespace SolleTix.Engine
 		protected override void SetAllChildClean()
 		{
 			base.SetAllChildClean ();
+			if (this.RefPatternLibrary==null) return;
 			this.RefPatternLibrary.CleanDirt();
 			this.RefPulseLibrary.CleanDirt();
 		}

@@ -496,6 +496,7 @@ namespace SolleTix.Engine
         {
             get
             {
+                if (RefType != MireRia.PatternItemReferenceType.Pattern) return false;
                 return this.RefPatternLib[this.RefName].ContainElement(MireRia.PatternItemReferenceType.Pattern, this.Parent.Name);
             }
         }
