@@ -721,16 +721,9 @@ namespace SolleTix.Engine
             double phase = -2 * Math.PI * startHz * onTrans / data.SamplingRateHz;
             ApplyOffset(ref retVal, 0, onTrans, startHz, phase, ref phase);
 
-            for (int i = onTrans; i < onTrans + sweepSize; i++)
-            {
-                double expV = Math.Sin(phase);
-                double expI = Math.Cos(phase);
-                double I = retVal.I[i];
-                double Q = retVal.Q[i];
-                retVal.I[i] = I * expI - Q * expV;
-                retVal.Q[i] = Q * expI + I * expV;
-                phase += 2 * Math.PI * (startHz + stepHz * (i - onTrans)) / data.SamplingRateHz;
-            }
+            // each sample of the sweep is one step at its own frequency
+            for (int k = 0; k < sweepSize; k++)
+                ApplyOffset(ref retVal, onTrans + k, 1, startHz + stepHz * k, phase, ref phase);
 
             // the fall holds the end frequency
             ApplyOffset(ref retVal, onTrans + sweepSize, offTrans, -startHz, phase, ref phase);
