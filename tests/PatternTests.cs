@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using Agilent.SSPGU.Hardware;
+using Agilent.TMFramework;
 using SolleTix.Engine.Exceptions;
 using Xunit;
 
@@ -55,6 +58,59 @@ namespace SolleTix.Engine.Tests
 			}
 			Assert.Equal("Cosine", burst[3].RefName);
 			Assert.Equal(60e-6, burst.EstWidth_Second, 15);
+		}
+
+		[Fact]
+		public void ExpandingANestedPatternKeepsItsTimeAndItsSignal()
+		{
+			// Burst repeats its items and ends in an off time
+			PulseBuildingProject project = Burst.NewProject();
+			PatternGenerator outer = project.RefPatternLibrary.NewPatternGenerator("Outer");
+			PatternItemGenerator nested = outer.NewItem(MireRia.PatternItemReferenceType.Pattern, "Burst");
+			nested.PRISecond = 100e-6;
+			nested.NRepeat = 2;
+			outer.NewItem(MireRia.PatternItemReferenceType.Pulse, "Trapezoid").PRISecond = 10e-6;
+			List<int> before = PulseStarts(project);
+
+			outer.ExpandItem(0);
+
+			Assert.Equal(13, outer.ItemCount);
+			Assert.Equal(210e-6, outer.EstWidth_Second, 15);
+			Assert.Equal(before, PulseStarts(project));
+		}
+
+		/// <summary>
+		/// The sample count and then the pulse starts of the signal built for "Outer"
+		/// </summary>
+		static List<int> PulseStarts(PulseBuildingProject project)
+		{
+			Segment segment;
+			string scpi;
+			bool narrow;
+			Assert.True(project.GetVerifySignalResult("Outer", out segment, out scpi, out narrow).IsSucceed);
+			Complex[] samples;
+			byte[] markers;
+			Burst.Play(segment, scpi, out samples, out markers);
+			List<int> starts = new List<int> { samples.Length };
+			for (int i = 1; i < samples.Length; i++)
+				if (Burst.Magnitude(samples[i - 1]) == 0 && Burst.Magnitude(samples[i]) > 0)
+					starts.Add(i);
+			return starts;
+		}
+
+		[Fact]
+		public void ACopyOfAPatternKeepsItsPulseModulatorSetting()
+		{
+			PulseBuildingProject project = Burst.NewProject();
+			PatternGenerator burst = project.RefPatternLibrary["Burst"];
+			burst.SigProps.PulseModulatorOn = false;
+			PatternGenerator copy = project.RefPatternLibrary.NewPatternGenerator("Copy");
+
+			copy.Copy(burst);
+			copy.SigProps.Copy(burst.SigProps);
+
+			Assert.Equal(3, copy.ItemCount);
+			Assert.False(copy.SigProps.PulseModulatorOn);
 		}
 
 		[Fact]

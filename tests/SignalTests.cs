@@ -71,6 +71,25 @@ namespace SolleTix.Engine.Tests
 		}
 
 		[Fact]
+		public void ANestedPatternEndingInAnOffTimePlaysForTheNestingPRI()
+		{
+			PulseBuildingProject project = Burst.NewProject();
+			PatternItemGenerator nested = project.RefPatternLibrary.NewPatternGenerator("Outer").NewItem(MireRia.PatternItemReferenceType.Pattern, "Burst");
+			nested.PRISecond = 100e-6;
+			nested.NRepeat = 2;
+
+			Segment segment;
+			string scpi;
+			bool narrow;
+			Assert.True(project.GetVerifySignalResult("Outer", out segment, out scpi, out narrow).IsSucceed);
+
+			long samples = 0;
+			foreach (long[] entry in Burst.Entries(scpi))
+				samples += entry[1] * entry[2];
+			Assert.Equal(20000, samples);  // 2 x 100 us at 100 MHz
+		}
+
+		[Fact]
 		public void PulsesUnderOneMicrosecondAreAllNarrow()
 		{
 			PulseBuildingProject project = Burst.NewProject();

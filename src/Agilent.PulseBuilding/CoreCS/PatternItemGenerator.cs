@@ -635,7 +635,10 @@ namespace SolleTix.Engine
 
 					if(tmp2.Length < 1) continue;
 					tmp2[0].IsPatternStart = true;
-					tmp2[tmp2.Length-1].PRISecond += tmpItem.PRISecond-refPatternGen.EstWidth_Second;
+					if(tmp2[tmp2.Length-1].RefType == MireRia.PatternItemReferenceType.Off)
+						tmp2[tmp2.Length-1].DurationSec += tmpItem.PRISecond-refPatternGen.EstWidth_Second;
+					else
+						tmp2[tmp2.Length-1].PRISecond += tmpItem.PRISecond-refPatternGen.EstWidth_Second;
 					list.AddRange(tmp2);
 				}
 				return (PatternItemGenerator[])list.ToArray(typeof(PatternItemGenerator));

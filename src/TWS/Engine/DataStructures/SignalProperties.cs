@@ -369,6 +369,7 @@ namespace SolleTix.Engine
 			this._event4 = copy._event4;
 			this._modAttenuationDB = copy._modAttenuationDB;
 			this._markerPolarityPos = copy._markerPolarityPos;
+			this._pulseModulatorOn = copy._pulseModulatorOn;
 			this.SetDirty();
 		}
 

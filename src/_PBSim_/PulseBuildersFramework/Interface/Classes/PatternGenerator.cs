@@ -451,7 +451,6 @@ namespace SolleTix.Engine
 				//assign the reference patterns' priod to the last pattern item
 				if (i==pattern.ItemCount-1)
 				{
-					newPatternItem.PRISecond=patternItem.PRISecond-totalPri;
 					if (patternItem.JitterType != JitterType.None)
 					{
 						if (newPatternItem.JitterType == JitterType.None)
@@ -469,7 +468,16 @@ namespace SolleTix.Engine
 					}
 				}
 				list.AddRange(ExpandItem(parent,newPatternItem));
-				totalPri+=newPatternItem.PRISecond;
+				totalPri+=newPatternItem.DurationSec;
+			}
+			//the time the pattern item's PRI leaves beyond the referring pattern goes after its last item
+			if (list.Count>0)
+			{
+				PatternItemGenerator lastItem=(PatternItemGenerator)list[list.Count-1];
+				if (lastItem.RefType==PatternItemReferenceType.Off)
+					lastItem.DurationSec+=patternItem.PRISecond-totalPri;
+				else
+					lastItem.PRISecond+=patternItem.PRISecond-totalPri;
 			}
 
 			//repeat items
