@@ -83,10 +83,10 @@ namespace SolleTix.Engine.Tests
 			bool narrow;
 			Assert.True(project.GetVerifySignalResult("Outer", out segment, out scpi, out narrow).IsSucceed);
 
-			long samples = 0;
-			foreach (long[] entry in Burst.Entries(scpi))
-				samples += entry[1] * entry[2];
-			Assert.Equal(20000, samples);  // 2 x 100 us at 100 MHz
+			Complex[] samples;
+			byte[] markers;
+			Burst.Play(segment, scpi, out samples, out markers);
+			Assert.Equal(20000, samples.Length);  // 2 x 100 us at 100 MHz
 		}
 
 		[Fact]

@@ -537,6 +537,17 @@ namespace SolleTix.Engine
 		}
 		#endregion
 
+		/// <summary>
+		/// Adds time after the item: to the duration of an off time, else to the PRI
+		/// </summary>
+		internal void AddTimeAfter(double seconds)
+		{
+			if(RefType == MireRia.PatternItemReferenceType.Off)
+				DurationSec += seconds;
+			else
+				PRISecond += seconds;
+		}
+
 		internal void DetachedFromPatternGenerator()
 		{
 			_parent = null;
@@ -635,10 +646,7 @@ namespace SolleTix.Engine
 
 					if(tmp2.Length < 1) continue;
 					tmp2[0].IsPatternStart = true;
-					if(tmp2[tmp2.Length-1].RefType == MireRia.PatternItemReferenceType.Off)
-						tmp2[tmp2.Length-1].DurationSec += tmpItem.PRISecond-refPatternGen.EstWidth_Second;
-					else
-						tmp2[tmp2.Length-1].PRISecond += tmpItem.PRISecond-refPatternGen.EstWidth_Second;
+					tmp2[tmp2.Length-1].AddTimeAfter(tmpItem.PRISecond-refPatternGen.EstWidth_Second);
 					list.AddRange(tmp2);
 				}
 				return (PatternItemGenerator[])list.ToArray(typeof(PatternItemGenerator));

@@ -436,7 +436,6 @@ namespace SolleTix.Engine
 			if (pattern == null)
 				throw new VerificationException(StringResource.InvalidPatternItem);
 
-			double totalPri=0;
 			int i;
 			for (i=0;i<pattern.ItemCount;i++)
 			{
@@ -468,17 +467,10 @@ namespace SolleTix.Engine
 					}
 				}
 				list.AddRange(ExpandItem(parent,newPatternItem));
-				totalPri+=newPatternItem.DurationSec;
 			}
 			//the time the pattern item's PRI leaves beyond the referring pattern goes after its last item
 			if (list.Count>0)
-			{
-				PatternItemGenerator lastItem=(PatternItemGenerator)list[list.Count-1];
-				if (lastItem.RefType==PatternItemReferenceType.Off)
-					lastItem.DurationSec+=patternItem.PRISecond-totalPri;
-				else
-					lastItem.PRISecond+=patternItem.PRISecond-totalPri;
-			}
+				((PatternItemGenerator)list[list.Count-1]).AddTimeAfter(patternItem.PRISecond-pattern.EstWidth_Second);
 
 			//repeat items
 			PatternItemGenerator[] newItems = new PatternItemGenerator[list.Count*patternItem.NRepeat];
