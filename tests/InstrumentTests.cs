@@ -1,3 +1,4 @@
+using System.Globalization;
 using Agilent.SSPGU.Hardware;
 using SolleTix.Engine.Exceptions;
 using Xunit;
@@ -23,6 +24,8 @@ namespace SolleTix.Engine.Tests
 			PulseBuildingProject project = Burst.NewProject();
 			project.SG = new SignalGenerator("E4438C", "C.03.50");
 			Assert.Throws<FWNotSupportedException>(() => project.DownloadPattern("Burst", true));
+			project.SG = new SignalGenerator("E4438C", "B.05.00");
+			Assert.Throws<FWNotSupportedException>(() => project.DownloadPattern("Burst", true));
 
 			project.SG = new SignalGenerator("E4438C", "C.05.00");
 			NoLicenseException refused = Assert.Throws<NoLicenseException>(() => project.DownloadPattern("Burst", false));
@@ -42,12 +45,7 @@ namespace SolleTix.Engine.Tests
 			SignalGenerator sg = project.SG;
 			Assert.Throws<TallalorException_InvalidFile>(() => project.Play("Burst", false));
 
-			Segment segment;
-			string scpi;
-			bool narrow;
-			project.GetVerifySignalResult("Burst", out segment, out scpi, out narrow);
-			sg.Download(segment, false);
-			sg.SendSCPI(scpi);
+			PutFiles(project, sg);
 			project.Play("Burst", false);
 
 			Assert.Contains(":source:rad:arb:wav \"seq:Burst\"", sg.SentCommands);
@@ -62,6 +60,42 @@ namespace SolleTix.Engine.Tests
 
 			project.StopPlay();
 			Assert.False(sg.ArbEnabled);
+		}
+
+		[Fact]
+		public void PlaySendsNumbersWithAPointWhateverTheCulture()
+		{
+			PulseBuildingProject project = Burst.NewProject();
+			SignalProperties properties = project.RefPatternLibrary["Burst"].SigProps;
+			properties.AttenuatorHold = true;
+			properties.ALCLeveldBm = -2.5;
+			SignalGenerator psg = project.SG = new SignalGenerator("E8267D", "C.05.00");
+			PutFiles(project, psg);
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				project.Play("Burst", false);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+
+			Assert.Contains("POW:ALC:LEV -2.5dB", psg.SentCommands);
+		}
+
+		/// <summary>
+		/// Puts the waveform and sequence of "Burst" on the instrument, as an earlier download did
+		/// </summary>
+		static void PutFiles(PulseBuildingProject project, SignalGenerator sg)
+		{
+			Segment segment;
+			string scpi;
+			bool narrow;
+			project.GetVerifySignalResult("Burst", out segment, out scpi, out narrow);
+			sg.Download(segment, false);
+			sg.SendSCPI(scpi);
 		}
 	}
 }

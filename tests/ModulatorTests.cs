@@ -46,6 +46,17 @@ namespace SolleTix.Engine.Tests
 			Assert.True(changed > 100);
 		}
 
+		[Fact]
+		public void AnAMStepModulatorWithoutStepsLeavesThePulseAsItIs()
+		{
+			PulseBuildingProject project = Burst.NewProject();
+			Complex[] plain = Signal(project, "Burst");
+
+			project.RefPulseLibrary["Trapezoid"].RefPulseGenerator.Modulation = new IQModulator_AM_Step();
+
+			Assert.Equal(plain, Signal(project, "Burst"));
+		}
+
 		[Theory]
 		[InlineData(MireRia.FMChirpDeviationType.Ascending, -1)]
 		[InlineData(MireRia.FMChirpDeviationType.Descending, 1)]

@@ -63,12 +63,13 @@ namespace SolleTix.Engine.Tests
 		[Fact]
 		public void ExpandingANestedPatternKeepsItsTimeAndItsSignal()
 		{
-			// Burst repeats its items and ends in an off time
+			// Burst repeats its items and ends in an off time, which takes no frequency offset
 			PulseBuildingProject project = Burst.NewProject();
 			PatternGenerator outer = project.RefPatternLibrary.NewPatternGenerator("Outer");
 			PatternItemGenerator nested = outer.NewItem(MireRia.PatternItemReferenceType.Pattern, "Burst");
 			nested.PRISecond = 100e-6;
 			nested.NRepeat = 2;
+			nested.FrequencyOffsetHz = 1e6;
 			outer.NewItem(MireRia.PatternItemReferenceType.Pulse, "Trapezoid").PRISecond = 10e-6;
 			List<int> before = PulseStarts(project);
 
@@ -99,18 +100,25 @@ namespace SolleTix.Engine.Tests
 		}
 
 		[Fact]
-		public void ACopyOfAPatternKeepsItsPulseModulatorSetting()
+		public void ACopyOfAPatternKeepsItsItemsAndSignalSettings()
 		{
 			PulseBuildingProject project = Burst.NewProject();
 			PatternGenerator burst = project.RefPatternLibrary["Burst"];
 			burst.SigProps.PulseModulatorOn = false;
+			burst.SigProps.AmplitudeDBm = -100;
+			burst[0].PositionFlag = false;
 			PatternGenerator copy = project.RefPatternLibrary.NewPatternGenerator("Copy");
+			copy.SigProps.AttenuatorHold = true;
 
 			copy.Copy(burst);
 			copy.SigProps.Copy(burst.SigProps);
 
 			Assert.Equal(3, copy.ItemCount);
+			Assert.False(copy[0].PositionFlag);
 			Assert.False(copy.SigProps.PulseModulatorOn);
+			Assert.Equal(-100, copy.SigProps.AmplitudeDBm);
+			Assert.Equal(burst.SigProps.Attenuation, copy.SigProps.Attenuation);
+			Assert.False(copy.SigProps.AttenuatorHold);
 		}
 
 		[Fact]
@@ -132,6 +140,7 @@ namespace SolleTix.Engine.Tests
 			PatternGenerator burst = project.RefPatternLibrary["Burst"];
 
 			Assert.False(burst.ValidateItemRef(MireRia.PatternItemReferenceType.Pattern, "Outer"));
+			Assert.False(burst.ValidateItemRef(MireRia.PatternItemReferenceType.Pattern, "Burst"));
 			Assert.True(outer.ValidateItemRef(MireRia.PatternItemReferenceType.Pattern, "Burst"));
 			Assert.True(burst.ValidateItemRef(MireRia.PatternItemReferenceType.Pulse, "Cosine"));
 		}

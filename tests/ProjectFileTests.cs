@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using SolleTix.Engine.Exceptions;
 using Xunit;
 
@@ -72,6 +74,12 @@ namespace SolleTix.Engine.Tests
 
 			project.Save();
 			Assert.False(project.IsDirty);
+
+			IQModulator_FM_Step steps = new IQModulator_FM_Step(new double[] { 1e6 }, new double[] { 1e-6 });
+			project.RefPulseLibrary["Cosine"].RefPulseGenerator.Modulation = steps;
+			project.Save();
+			steps.SetFMStep(new double[] { 2e6 }, new double[] { 1e-6 });
+			Assert.True(project.IsDirty);
 		}
 
 		[Fact]
@@ -79,6 +87,13 @@ namespace SolleTix.Engine.Tests
 		{
 			File.WriteAllText(_file, "not a pulse building project");
 
+			Assert.Throws<IncompatibleFileVersoinException>(() => new PulseBuildingProject().Load(_file));
+
+			// a saved object of a type that is not the engine's is not made
+			using (Stream stream = File.Create(_file))
+#pragma warning disable SYSLIB0011
+				new BinaryFormatter().Serialize(stream, new ArrayList { "not a pulse building project" });
+#pragma warning restore SYSLIB0011
 			Assert.Throws<IncompatibleFileVersoinException>(() => new PulseBuildingProject().Load(_file));
 		}
 

@@ -20,6 +20,14 @@ namespace SolleTix.Engine.Tests
 			Assert.False(library.HasPulse("New Pulse 1"));
 			Assert.Equal("New Pulse 1", library.AddNewPulseGeneratorElement().Name);
 			Assert.Equal(2, library.Count);
+
+			// removed by its index, the pulse leaves the library and its names
+			PulseGeneratorLibraryElement second = library[0];
+			NameBasedLibraryElement removed = null;
+			library.ElementRemoved += (sender, e) => removed = e.element;
+			library.Remove(0);
+			Assert.Same(second, removed);
+			second.Name = "New Pulse 1";
 		}
 
 		[Fact]

@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Reflection;
 using System.Collections;
+using System.Globalization;
 using SolleTix.Engine.Exceptions;
 using Agilent.SSPGU.Hardware;
 
@@ -73,9 +74,15 @@ namespace SolleTix.Engine
 
 			if (_refPatternLibrary==null) return;
 			Stream _file = File.Open(_fileName,FileMode.Create);
-			BinaryFormatter _formatter= new BinaryFormatter();
-			_formatter.Serialize(_file,_refPatternLibrary);
-			_file.Close();
+			try
+			{
+				BinaryFormatter _formatter= new BinaryFormatter();
+				_formatter.Serialize(_file,_refPatternLibrary);
+			}
+			finally
+			{
+				_file.Close();
+			}
 
 			this._fileName = _fileName;
 			this.CleanDirt();
@@ -669,8 +676,8 @@ namespace SolleTix.Engine
 				{	
 					//this is limited to +/- 3dB on E8267C,  E8267D will not allow this command for external attenuator
 					SG.SendSCPI("POW:ATT:AUTO OFF"); 
-					SG.SendSCPI("POW:ATT " + prop.Attenuation.ToString() + "dB"); //gets set to max
-					SG.SendSCPI("POW:ALC:LEV " + prop.ALCLeveldBm.ToString() + "dB"); 
+					SG.SendSCPI("POW:ATT " + prop.Attenuation.ToString(CultureInfo.InvariantCulture) + "dB"); //gets set to max
+					SG.SendSCPI("POW:ALC:LEV " + prop.ALCLeveldBm.ToString(CultureInfo.InvariantCulture) + "dB"); 
 				}
 				else
 				{
@@ -687,7 +694,7 @@ namespace SolleTix.Engine
 
 			SG.IQAttenuator = prop.ModAttenuation;
 		
-			SG.SendSCPI("DM:BBFilter "+ prop.BasebandFilerHz.ToString());
+			SG.SendSCPI("DM:BBFilter "+ prop.BasebandFilerHz.ToString(CultureInfo.InvariantCulture));
 
 			SG.RFFrequency = prop.FrequencyHz;
 
@@ -926,7 +933,9 @@ namespace SolleTix.Engine
 		public override Type BindToType(string assemblyName, string typeName)
 		{
 			Type _type=null;
-			_type = System.Type.GetType(typeName);
+			_type = typeof(ProjectPersistBinder).Assembly.GetType(typeName);
+			if (_type==null)
+				throw new SerializationException(typeName);
 			return _type;
 		}
 	}

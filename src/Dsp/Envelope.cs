@@ -130,6 +130,9 @@ namespace SolleTix.Engine
             if (this == target)
                 return true;
 
+            if (this.GetType() != target.GetType())
+                return false;
+
             if (System.Math.Abs(this.RiseTimeSec - target.RiseTimeSec) < TimeResolution / 2 &&
               System.Math.Abs(this.FallTimeSec - target.FallTimeSec) < TimeResolution / 2 &&
               System.Math.Abs(this.WidthTimeAt100_Sec - target.WidthTimeAt100_Sec) < TimeResolution / 2)

@@ -60,12 +60,13 @@ namespace SolleTix.Engine
         {
             try
             {
-                _timeJitter = (TimeJitter)info.GetValue("Jitter", typeof(TimeJitter));
                 _template = (Envelope)info.GetValue("Template", typeof(Envelope));
+                _timeJitter = (TimeJitter)info.GetValue("Jitter", typeof(TimeJitter));
             }
             catch (Exception )
             {
-                _template = CreateTemplate();
+                if (_template == null)
+                    _template = CreateTemplate();
                 _timeJitter = new TimeJitter();
             }
         }

@@ -247,6 +247,8 @@ namespace SolleTix.Engine
             errorSec = 0;
 
             double max = ArrayMath.Max(_data.Magnitude);
+            if (System.Math.Abs(max) <= 1e-15)
+                return new IQData(new double[_data.Length], new double[_data.Length], SamplingRateHz);
 
             double[] I = ArrayMath.Devide(_data.I, max);
             double[] Q = ArrayMath.Devide(_data.Q, max);

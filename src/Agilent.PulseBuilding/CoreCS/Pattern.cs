@@ -32,6 +32,7 @@ namespace SolleTix.Engine
 		public void Copy(Pattern copy)
 		{
 			this.SigProperties.Copy(copy.SigProperties);
+			this._preamble = copy.PreambleOfftimeSec;
 
 			for(int i=0; i<copy.Count; i++)
 			{

@@ -28,6 +28,7 @@ namespace SolleTix.Engine
 		{
 			this._pulse			= new Pulse(copy._pulse);
 			this._pri			= copy.PRISecond;
+			this._pulseGateOn	= copy.PulseGateOn;
 			this._itemStart		= copy.IsItemStart;
 			this.__patternStart	= copy.IsPatternStart;
 		}

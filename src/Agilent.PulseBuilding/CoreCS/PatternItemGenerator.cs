@@ -105,6 +105,7 @@ namespace SolleTix.Engine
 			this._timeJitter.NoiseType		= copy._timeJitter.NoiseType;
 			this._linearScale			= copy._linearScale;
 			this._nRepeat				= copy._nRepeat;
+			this._enablePulseGate		= copy._enablePulseGate;
 			this._phaseOffset_Rad		= copy._phaseOffset_Rad;
 			this._PRISecond				= copy._PRISecond;
 			this._offTimeDurationSec	= copy._offTimeDurationSec;
@@ -639,6 +640,7 @@ namespace SolleTix.Engine
 					PatternItemGenerator[] tmp2 = refPatternGen.FlatPatternItemGenerators();
 					foreach(PatternItemGenerator itm in tmp2)
 					{
+						if(itm.RefType == MireRia.PatternItemReferenceType.Off) continue;
 						itm.LinearScale *= linearScale;
 						itm.FrequencyOffsetHz += offset;
 						itm.PhaseOffsetRad += phase;

@@ -309,6 +309,8 @@ namespace SolleTix.Engine
             int onTrans;
             int offTrans;
             GetValidOnOffTimeTransit(retVal.Length, onTransitTimeSec, offTransitTimeSec, data.SamplingRateHz, out onTrans, out offTrans);
+            if (NSteps <= 0)
+                return retVal;
 
             if (onTrans == 0)
             {
@@ -934,6 +936,7 @@ namespace SolleTix.Engine
             validateOffsetAndPeriod(offsetHz, periodSec);
             _offSetsHz = (double[])offsetHz.Clone();
             _periodSec = (double[])periodSec.Clone();
+            SetDirty();
         }
 
         public void SetFMStepSizeSecAt(int index, double value)

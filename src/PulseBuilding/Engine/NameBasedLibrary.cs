@@ -296,8 +296,7 @@ namespace SolleTix.Engine
 		public void Remove(int index)
 		{
 			NameBasedLibraryElement ele=(NameBasedLibraryElement)List[index];
-			List.Remove(ele);
-			SetDirty();
+			Remove(ele);
 		}
 		/// <summary>
 		/// Remove the element. It doesn't not check whether the element exist
@@ -330,7 +329,6 @@ namespace SolleTix.Engine
 					return;
 				}
 			}
-			SetDirty();
 		}
 		/// <summary>
 		/// Remove the element. It doesn't not check whether the element exist
@@ -391,7 +389,7 @@ namespace SolleTix.Engine
 			if (e.Name.Length<1)
 				throw new NameNotEmptyException();
 
-			if (this.HasNameInList(e.Name)) throw new NameAlreadyExistException(e.Name);
+			if (this.HasNameInList(e.Name) && GetElement(e.Name)!=e.element) throw new NameAlreadyExistException(e.Name);
 			if (ElementNameChanged!=null)
 			{
 				int index=List.IndexOf(e.element);

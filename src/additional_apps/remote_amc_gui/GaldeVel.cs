@@ -83,7 +83,7 @@ namespace SolleTix.Engine {
                     continue;
                 }
                 catch {
-                    int num5 = string.Compare(str, str2, true);
+                    int num5 = string.Compare(str2, str, true);
                     if (num5 > 0) {
                         return true;
                     }

@@ -70,10 +70,11 @@ namespace SolleTix.Engine {
 				double errPts = error * _samplingRateHz;
 				if ((_data.Length != _estSize) || (Math.Abs(_errorPts - errPts) > 1e-12))
 				{
+					_data = null;
 					throw new Engine.Exceptions.UnexpectedException(StringResource.IncorrectEstimation);
 				}
 
-				return _data;
+				return _data.Clone();
 			}
 			else
 			{

@@ -3,8 +3,8 @@ using System;
 namespace SolleTix.Engine {
     public class StringResource {
         public static string GetUserDefinedDelayOutofRangeStr(double minSec, double maxSec){
-            int minNS = (int)System.Math.Round(minSec * 1000000000); //shows the delay as an integer
-            int maxNS = (int)System.Math.Round(maxSec * 1000000000); //shows the delay as an integer
+            long minNS = (long)System.Math.Round(minSec * 1000000000); //shows the delay as an integer
+            long maxNS = (long)System.Math.Round(maxSec * 1000000000); //shows the delay as an integer
             string unit = "nSec";
             string parameter = "Event Delay";
             return MakeOutOfRangeString(parameter, minNS, maxNS, unit);

@@ -207,7 +207,7 @@ namespace SolleTix.Engine
 						pulseStart = 0;
 						pulseStartWidth -= delta;
 					}
-					if( pulseStartWidth <= 0 ) return;
+					if( pulseStartWidth <= 0 ) continue;
 
 					data.SetMarker( markerIndex, pulseStart + PreFixOfOnTime, pulseStartWidth, true );
 				}

@@ -117,6 +117,7 @@ namespace SolleTix.Engine
 
 						item.NRepeat = nRepeat-1;
 						returnString.Append( item.ToSCPI(allMarkerFlag) );
+						item.NRepeat = nRepeat;
 					}
 				}
 				else
@@ -128,6 +129,8 @@ namespace SolleTix.Engine
 		public void InsertBefore( int index, SGSequenceDescriptorItem descriptorItem )
 		{
 			base.List.Insert(index, descriptorItem);
+			if( _memoryMonitor != null ) 
+				_memoryMonitor.SeqMem++;
 		}
 
 		private SGSequenceDescriptorItem LastDescriptorItem

@@ -60,7 +60,7 @@ namespace SolleTix.Engine
 			StreamWriter writer = File.CreateText(FileName);
 			try
 			{
-				long size = _waveform.Length;
+				long size = WaveForm.Length;
 				for( long k=0; k < size; k++ )
 				{
 					double real		= _waveform[k].Real;

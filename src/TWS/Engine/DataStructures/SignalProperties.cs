@@ -356,7 +356,7 @@ namespace SolleTix.Engine
 		{
 			this.SamplingRateHz = copy.SamplingRateHz;
 			this.FrequencyHz = copy.FrequencyHz;
-			this.AmplitudeDBm = copy.AmplitudeDBm;
+			this._amplitudeDBm = copy._amplitudeDBm;
 			this._ALCActive = copy._ALCActive;
 			this._ALCHold = copy._ALCHold;
 			this._alcLeveldBm = copy._alcLeveldBm;

@@ -14,6 +14,7 @@ namespace SolleTix.Engine
 		public void VerifySignal( VerifyResultCollection result, SignalProperties sigProp )
 		{
 			if( result.IsObjectVerified( Source ) ) return;
+			Verify( result, sigProp );
 		}
 
 		abstract protected void Verify( VerifyResultCollection result, SignalProperties sigProp );

@@ -347,6 +347,8 @@ namespace SolleTix.Engine
 		public override void Scale(double scale)
 		{
 			double peak=GetPeak();
+			if (peak==0)
+				return;
 			double p=scale/peak;
 			Factoring(p);
 		}

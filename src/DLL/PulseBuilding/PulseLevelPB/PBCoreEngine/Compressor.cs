@@ -138,7 +138,7 @@ namespace SolleTix.Engine {
         private int AddOnTimeSequence(SequenceDescriptionItem descriptionItems, SGSequenceDescriptor seqDescriptor) {
             long offtimeZeros = descriptionItems.NOfftimeZeros;
             long onTimeLength = descriptionItems.RefBlock.RefLength;
-            int numZeroPts =(int)offtimeZeros % HWLimit.ArbSegmentSize_Min;
+            int numZeroPts =(int)(offtimeZeros % HWLimit.ArbSegmentSize_Min);
             int numZeroSegs = (int)Math.Floor((double)(offtimeZeros / HWLimit.ArbSegmentSize_Min));
 
             bool hasTrigger = descriptionItems.RefBlock.HasSignalStartTrigger;

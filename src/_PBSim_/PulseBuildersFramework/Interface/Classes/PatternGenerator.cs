@@ -301,6 +301,8 @@ namespace SolleTix.Engine
 		{
 			if (refType==PatternItemReferenceType.Pulse)
 				return true;    //Pulse reference is always allowed.
+			if (string.Compare(refName,Name,true)==0)
+				return false;      //a pattern can not refer to itself
 			if (this.PatternLibrary.HasPatternGenerator(refName)&&this.PatternLibrary[refName].ContainElement(PatternItemReferenceType.Pattern,Name))
 				return false;      //Element is not allowed if a recursive referncing results
 			return true;
@@ -442,10 +444,13 @@ namespace SolleTix.Engine
 				//get a new copy of the item from the refering pattern
 				PatternItemGenerator newPatternItem = new PatternItemGenerator(parent,pattern[i]);
 
-				//apply modulations from the pattern item
-				newPatternItem.FrequencyOffsetHz+=patternItem.FrequencyOffsetHz;
-				newPatternItem.LinearScale*=patternItem.LinearScale;
-				newPatternItem.PhaseOffsetRad+=patternItem.PhaseOffsetRad;
+				//apply modulations from the pattern item, which an off time does not take
+				if (newPatternItem.RefType!=PatternItemReferenceType.Off)
+				{
+					newPatternItem.FrequencyOffsetHz+=patternItem.FrequencyOffsetHz;
+					newPatternItem.LinearScale*=patternItem.LinearScale;
+					newPatternItem.PhaseOffsetRad+=patternItem.PhaseOffsetRad;
+				}
 
 				//assign the reference patterns' priod to the last pattern item
 				if (i==pattern.ItemCount-1)
