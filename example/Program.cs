@@ -48,7 +48,7 @@ namespace SolleTix.Example
 			{
 				loaded.DownloadAndPlay("Burst", true);
 			}
-			catch (TallalorPBException exp)
+			catch (PulseBuildingException exp)
 			{
 				Console.WriteLine("Download refused: " + exp.ExceptionType + ": " + exp.Message);
 			}

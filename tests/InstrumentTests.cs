@@ -43,7 +43,7 @@ namespace SolleTix.Engine.Tests
 			properties.FrequencyHz = 2.5e9;
 			properties.AmplitudeDBm = -12;
 			SignalGenerator sg = project.SG;
-			Assert.Throws<TallalorException_InvalidFile>(() => project.Play("Burst", false));
+			Assert.Throws<ProjectException_InvalidFile>(() => project.Play("Burst", false));
 
 			PutFiles(project, sg);
 			project.Play("Burst", false);

@@ -389,7 +389,7 @@ namespace SolleTix.Engine
 			PatternItemGenerator[] items=FlatPatternItemGenerators_TopLevel();
 			if (items.Length<=0)
 			{
-				throw new TallalorPBException(StringResource.EmptyPattern);
+				throw new PulseBuildingException(StringResource.EmptyPattern);
 			}
 			double preambleDuration;
 			PatternItemGenerator[] editedItems=MergeOfftimeToPRI(items, out preambleDuration);

@@ -175,12 +175,12 @@ namespace SolleTix.Engine
 					}
 					catch(Exception exp)
 					{
-						throw new TallalorException_InvalidSG(exp.Message);
+						throw new ProjectException_InvalidSG(exp.Message);
 					}
 					
 					if (_sg==null) 
 					{
-						throw new TallalorException_InvalidSG();
+						throw new ProjectException_InvalidSG();
 					}
 				}
 				return _sg;
@@ -204,12 +204,12 @@ namespace SolleTix.Engine
 					}
 					catch (Exception exp)
 					{
-						throw new TallalorException_InvalidSA(exp.Message);
+						throw new ProjectException_InvalidSA(exp.Message);
 					}
 
 					if (_sa==null) 
 					{
-						throw new TallalorException_InvalidSA("");
+						throw new ProjectException_InvalidSA("");
 					}
 				}
 				return _sa;
@@ -496,7 +496,7 @@ namespace SolleTix.Engine
 		{
 			if (HasArbFile(patternName)==false || HasSeqFile(patternName)==false)
 			{
-				if (!overwrite) throw new TallalorException_InvalidFile();
+				if (!overwrite) throw new ProjectException_InvalidFile();
 				else 
 				{
 					DownloadAndPlay(patternName, false);
@@ -856,7 +856,7 @@ namespace SolleTix.Engine
 		private void verifySG(SignalGenerator sg)
 		{
 			if( sg == null )
-				throw new TallalorException_InvalidSG(StringResource.InvalidSG);
+				throw new ProjectException_InvalidSG(StringResource.InvalidSG);
 		}
 
 		private bool IsAllNarrowPulses( Pattern pattern)
@@ -878,9 +878,9 @@ namespace SolleTix.Engine
 	/// <summary>
 	/// Exception from downloading to SG
 	/// </summary>
-	public class TallalorException_InvalidFile: Exception
+	public class ProjectException_InvalidFile: Exception
 	{
-		public TallalorException_InvalidFile ( ):base()
+		public ProjectException_InvalidFile ( ):base()
 		{
 		}
 	}
@@ -888,32 +888,32 @@ namespace SolleTix.Engine
 	/// <summary>
 	/// Exception thrown when the SG is not setup properly
 	/// </summary>
-	public class TallalorException_InvalidSG : Exception
+	public class ProjectException_InvalidSG : Exception
 	{
 		private static string MakeMessage(string message)
 		{
 			return StringResource.InvalidSG + ": " + message;
 		}
-		public TallalorException_InvalidSG(string message):base(MakeMessage(message))
+		public ProjectException_InvalidSG(string message):base(MakeMessage(message))
 		{
 		}
-		public TallalorException_InvalidSG () :base(StringResource.InvalidSG)
+		public ProjectException_InvalidSG () :base(StringResource.InvalidSG)
 		{
 		}
 
 	}
 
-	public class  TallalorException_InvalidSA : Exception
+	public class  ProjectException_InvalidSA : Exception
 	{
 		private static string solve = "\n" + StringResource.InvalidSASolve;
 		private static string MakeMessage(string Message)
 		{
 			return StringResource.InvalidSA +": "+Message+StringResource.Space+solve;
 		}
-		public TallalorException_InvalidSA(string message) :base(MakeMessage(message))
+		public ProjectException_InvalidSA(string message) :base(MakeMessage(message))
 		{
 		}
-		public  TallalorException_InvalidSA() : base(MakeMessage(""))
+		public  ProjectException_InvalidSA() : base(MakeMessage(""))
 		{
 		}
 

@@ -1,5 +1,5 @@
 namespace SolleTix.Engine.Exceptions {
-    public class FWNotSupportedException : TallalorPBException {
+    public class FWNotSupportedException : PulseBuildingException {
         private static string MakeMessage(string minFWVersion){
             return StringResource.AppNeedFWVersion + StringResource.Space + minFWVersion + StringResource.Space + StringResource.OrLater;
         }

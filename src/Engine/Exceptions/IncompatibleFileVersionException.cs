@@ -1,5 +1,5 @@
 namespace SolleTix.Engine.Exceptions {
-    public class IncompatibleFileVersoinException : TallalorPBException {
+    public class IncompatibleFileVersoinException : PulseBuildingException {
         private static string MakeMessage(string fileName){
             if(fileName.Length > 0){
                 return StringResource.CannotOpenFile + ": " + "\"" + fileName + "\". " + StringResource.InvalidFileVersionFormat;

@@ -1,5 +1,5 @@
 namespace SolleTix.Engine.Exceptions {
-    public class InvalidVersionFormatException : TallalorPBException {
+    public class InvalidVersionFormatException : PulseBuildingException {
         public InvalidVersionFormatException() : base(StringResource.InvalidFWVersionFormat, StringResource.InvalidFWVersionFormat) {
         }
 

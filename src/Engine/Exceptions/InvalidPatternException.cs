@@ -1,5 +1,5 @@
 namespace SolleTix.Engine.Exceptions {
-    public class InvalidPatternException : TallalorPBException {
+    public class InvalidPatternException : PulseBuildingException {
         private static string MakeMessage(string patternName, string message){
             return patternName + ": " + message;
         }

@@ -1,5 +1,5 @@
 namespace SolleTix.Engine.Exceptions {
-    public class InvalidPulseException : TallalorPBException {
+    public class InvalidPulseException : PulseBuildingException {
         private static string MakeMessage(string pulseName, string message){
             return pulseName + ": " + message;
         }

@@ -1,5 +1,5 @@
 namespace SolleTix.Engine.Exceptions {
-    public class NoLicenseException : TallalorPBException {
+    public class NoLicenseException : PulseBuildingException {
         private static string MakeMessage(string licenseNeed){
             return StringResource.AppNeedOption + StringResource.Space + licenseNeed;
         }

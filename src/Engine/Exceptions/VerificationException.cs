@@ -1,5 +1,5 @@
 namespace SolleTix.Engine.Exceptions {
-    public class VerificationException : TallalorPBException {
+    public class VerificationException : PulseBuildingException {
         public VerificationException(string message) : base("Verificaton", message) {
         }
     }

@@ -2,7 +2,7 @@ namespace SolleTix.Engine.Exceptions
 {
 	// Summary:
 	//     This is base class for all the Exceptions in the PulseBuilding.Engine.
-	public class TallalorPBException : System.Exception
+	public class PulseBuildingException : System.Exception
 	{
 		private string _exceptionType = "";
 
@@ -12,7 +12,7 @@ namespace SolleTix.Engine.Exceptions
 		// Parameters:
 		//   message:
 		//     detal error message
-		public TallalorPBException(string message)
+		public PulseBuildingException(string message)
 			:
 			base(message)
 		{
@@ -27,7 +27,7 @@ namespace SolleTix.Engine.Exceptions
 		//
 		//   message:
 		//     detail error message embadding in message body
-		public TallalorPBException(string exceptionType, string message)
+		public PulseBuildingException(string exceptionType, string message)
 			: base(message)
 		{
 			_exceptionType = exceptionType;
@@ -49,17 +49,17 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class ArrayIndexOutOfRangeException : TallalorPBException
+	public class ArrayIndexOutOfRangeException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public ArrayIndexOutOfRangeException(string message)
 			: base(StringResource.ArrayIndexOutofRange, message)
 		{
 		}
 
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public ArrayIndexOutOfRangeException()
 			: base(StringResource.ArrayIndexOutofRange, StringResource.ArrayIndexOutofRange)
 		{
@@ -69,17 +69,17 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class IndexOutOfRangeException : TallalorPBException
+	public class IndexOutOfRangeException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public IndexOutOfRangeException(string message)
 			: base(StringResource.IndexOutofRange, message)
 		{
 		}
 
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public IndexOutOfRangeException()
 			: base(StringResource.IndexOutofRange, StringResource.IndexOutofRange)
 		{
@@ -90,10 +90,10 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class InvalidParameterException : TallalorPBException
+	public class InvalidParameterException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public InvalidParameterException(string message)
 			:
 			base(StringResource.InvalidParameter, message)
@@ -103,10 +103,10 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class UnexpectedException : TallalorPBException
+	public class UnexpectedException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public UnexpectedException(string message)
 			: base(StringResource.UnexpectedError, message)
 		{
@@ -115,7 +115,7 @@ namespace SolleTix.Engine.Exceptions
 
 
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public UnexpectedException(System.Exception err)
 			: base(StringResource.UnexpectedError, err.Message)
 		{
@@ -126,10 +126,10 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class InvalidEnumerationValueException : TallalorPBException
+	public class InvalidEnumerationValueException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public InvalidEnumerationValueException(string message)
 			:
 			base(StringResource.InvalidEnumerationValue, message)
@@ -141,7 +141,7 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class FunctionNotImplementedException : TallalorPBException
+	public class FunctionNotImplementedException : PulseBuildingException
 	{
 
 		private static string MakeMessage(string functionName)
@@ -152,7 +152,7 @@ namespace SolleTix.Engine.Exceptions
 
 
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public FunctionNotImplementedException(string functionName)
 			: base(StringResource.FunctionNotImpl, FunctionNotImplementedException.MakeMessage(functionName))
 		{
@@ -163,10 +163,10 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class InvalidTypeException : TallalorPBException
+	public class InvalidTypeException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public InvalidTypeException(string message)
 			:
 			base(StringResource.InvalidType, message)
@@ -178,10 +178,10 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class InstrumentErrorException : TallalorPBException
+	public class InstrumentErrorException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public InstrumentErrorException(string message)
 			:
 			base(StringResource.InstrumentError, message)
@@ -195,7 +195,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidSGException : InstrumentErrorException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidSGException()
 			:
 			base(StringResource.InvalidSG)
@@ -203,7 +203,7 @@ namespace SolleTix.Engine.Exceptions
 		}
 
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public InvalidSGException(string message)
 			:
 			base(StringResource.InvalidSG + ": " + message)
@@ -218,7 +218,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidSAException : InstrumentErrorException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidSAException()
 			:
 			base(StringResource.InvalidSA)
@@ -226,7 +226,7 @@ namespace SolleTix.Engine.Exceptions
 		}
 
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public InvalidSAException(string message)
 			:
 			base(StringResource.InvalidSA + ": " + message)
@@ -238,10 +238,10 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class InvalidOperationException : TallalorPBException
+	public class InvalidOperationException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public InvalidOperationException(string message)
 			:
 			base("Invalid operation", message)
@@ -253,7 +253,7 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class CannotFindElementException : TallalorPBException
+	public class CannotFindElementException : PulseBuildingException
 	{
 
 		private static string MakeMessage(string name)
@@ -262,7 +262,7 @@ namespace SolleTix.Engine.Exceptions
 		}
 
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public CannotFindElementException(string name)
 			: base(StringResource.CannotFindElement, CannotFindElementException.MakeMessage(name))
 		{
@@ -273,10 +273,10 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class NameNotEmptyException : TallalorPBException
+	public class NameNotEmptyException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public NameNotEmptyException()
 			: base(StringResource.NameNotEmpty, StringResource.NameNotEmpty)
 		{
@@ -287,7 +287,7 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class NameAlreadyExistException : TallalorPBException
+	public class NameAlreadyExistException : PulseBuildingException
 	{
 
 		private static string MakeMessage(string name)
@@ -296,7 +296,7 @@ namespace SolleTix.Engine.Exceptions
 		}
 
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException(System.String message).
+		// Inherited constructor Engine.Exceptions.PulseBuildingException(System.String message).
 		public NameAlreadyExistException(string name)
 			: base(StringResource.NameAlreadyExist, NameAlreadyExistException.MakeMessage(name))
 		{
@@ -307,10 +307,10 @@ namespace SolleTix.Engine.Exceptions
 
 	// Summary:
 	//     Exception class
-	public class ObjectAlreadyExistException : TallalorPBException
+	public class ObjectAlreadyExistException : PulseBuildingException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public ObjectAlreadyExistException()
 			: base(StringResource.ObjectAlreadyExist, StringResource.ObjectAlreadyExist)
 		{
@@ -324,7 +324,7 @@ namespace SolleTix.Engine.Exceptions
 	public class ArraySizeMismatchException : InvalidParameterException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public ArraySizeMismatchException()
 			:
 			base(StringResource.ArraySizeMismatch)
@@ -339,7 +339,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidConnectionEnumValueException : InvalidEnumerationValueException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidConnectionEnumValueException()
 			:
 			base(StringResource.InvalidEnum_Connect)
@@ -353,7 +353,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidPulseEnumValueException : InvalidEnumerationValueException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidPulseEnumValueException()
 			:
 			base(StringResource.InvalidEnum_Pulse)
@@ -368,7 +368,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidModulationEnumValueException : InvalidEnumerationValueException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidModulationEnumValueException()
 			:
 			base(StringResource.InvalidEnum_Mod)
@@ -382,7 +382,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidEventEnumValueException : InvalidEnumerationValueException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidEventEnumValueException()
 			:
 			base(StringResource.InvalidEnum_Event)
@@ -397,7 +397,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidObjectEnumValueException : InvalidEnumerationValueException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidObjectEnumValueException()
 			:
 			base(StringResource.InvalidEnum_Ref)
@@ -411,7 +411,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidJitterEnumValueException : InvalidEnumerationValueException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidJitterEnumValueException()
 			:
 			base(StringResource.InvalidEnum_Jitter)
@@ -425,7 +425,7 @@ namespace SolleTix.Engine.Exceptions
 	public class InvalidChirpDirectionEnumValueException : InvalidEnumerationValueException
 	{
 		// Summary:
-		// Inherited constructor Engine.Exceptions.TallalorPBException
+		// Inherited constructor Engine.Exceptions.PulseBuildingException
 		public InvalidChirpDirectionEnumValueException()
 			:
 			base(StringResource.InvalidEnum_ChirpDir)
