@@ -106,7 +106,7 @@ namespace SolleTix.Engine.Tests
 			PatternGenerator burst = project.RefPatternLibrary["Burst"];
 			burst.SigProps.PulseModulatorOn = false;
 			burst.SigProps.AmplitudeDBm = -100;
-			burst[0].PositionFlag = false;
+			burst[0].EnablePulseGate = false;
 			PatternGenerator copy = project.RefPatternLibrary.NewPatternGenerator("Copy");
 			copy.SigProps.AttenuatorHold = true;
 
@@ -114,7 +114,7 @@ namespace SolleTix.Engine.Tests
 			copy.SigProps.Copy(burst.SigProps);
 
 			Assert.Equal(3, copy.ItemCount);
-			Assert.False(copy[0].PositionFlag);
+			Assert.False(copy[0].EnablePulseGate);
 			Assert.False(copy.SigProps.PulseModulatorOn);
 			Assert.Equal(-100, copy.SigProps.AmplitudeDBm);
 			Assert.Equal(burst.SigProps.Attenuation, copy.SigProps.Attenuation);

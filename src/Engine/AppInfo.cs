@@ -60,34 +60,34 @@ namespace SolleTix.Engine {
             if (this._frmVersion == null) {
                 return true;
             }
-            string[] strArray = this._frmVersion.Split(new char[] {
+            string[] minimumParts = this._frmVersion.Split(new char[] {
                         '.'});
-            string[] strArray2 = version.Split(new char[] {
+            string[] givenParts = version.Split(new char[] {
                         '.'});
-            int num = Math.Min(strArray2.Length, strArray.Length);
-            if (num < 1) {
+            int count = Math.Min(givenParts.Length, minimumParts.Length);
+            if (count < 1) {
                 return false;
             }
-            for (int i = 0; i < num; i++) {
-                string str = strArray[i];
-                string str2 = strArray2[i];
+            for (int i = 0; i < count; i++) {
+                string minimumPart = minimumParts[i];
+                string givenPart = givenParts[i];
                 try {
-                    int num3 = int.Parse(str);
-                    int num4 = int.Parse(str2);
-                    if (num4 > num3) {
+                    int minimum = int.Parse(minimumPart);
+                    int given = int.Parse(givenPart);
+                    if (given > minimum) {
                         return true;
                     }
-                    if (num4 < num3) {
+                    if (given < minimum) {
                         return false;
                     }
                     continue;
                 }
                 catch {
-                    int num5 = string.Compare(str2, str, true);
-                    if (num5 > 0) {
+                    int order = string.Compare(givenPart, minimumPart, true);
+                    if (order > 0) {
                         return true;
                     }
-                    if (num5 < 0) {
+                    if (order < 0) {
                         return false;
                     }
                 }

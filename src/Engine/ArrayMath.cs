@@ -60,11 +60,11 @@ namespace SolleTix.Engine
         {
             double[] retVal = new double[length];
             int end = (start + length);
-            int ddd = 0;
+            int index = 0;
             for (int i = start; i < end; i++)
             {
-                retVal[ddd] = dataArray[i] * val;
-                ddd++;
+                retVal[index] = dataArray[i] * val;
+                index++;
             }
             return retVal;
         }

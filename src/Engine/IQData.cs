@@ -144,9 +144,9 @@ namespace SolleTix.Engine {
         
         public IQData GetIQData(int start, int length) {
             IQData iqd = new IQData(length, SamplingRateHz);
-            int xy = Math.Min(Length, (start + length));
+            int end = Math.Min(Length, (start + length));
             int newi = 0;
-            for (int i = start; (i < xy); i++) {
+            for (int i = start; (i < end); i++) {
                 iqd.I[newi] = I[i];
                 iqd.Q[newi] = Q[i];
                 newi++;

@@ -8,7 +8,7 @@ namespace SolleTix.Engine
 		bool			_pulseGateOn	= true;
 		bool			_itemStart		= false;
 		
-		bool			__patternStart	= false;
+		bool			_patternStart	= false;
 
 		#region internal constructors/destructors
 
@@ -30,7 +30,7 @@ namespace SolleTix.Engine
 			this._pri			= copy.PRISecond;
 			this._pulseGateOn	= copy.PulseGateOn;
 			this._itemStart		= copy.IsItemStart;
-			this.__patternStart	= copy.IsPatternStart;
+			this._patternStart	= copy.IsPatternStart;
 		}
 
 		public bool IsEqualTo(PatternItem target)
@@ -116,11 +116,11 @@ namespace SolleTix.Engine
 		{
 			get
 			{
-				return this.__patternStart;
+				return this._patternStart;
 			}
 			set
 			{
-				this.__patternStart = value;
+				this._patternStart = value;
 			}
 		}
 

@@ -299,7 +299,7 @@ namespace SolleTix.Engine
 			}
 		}
 
-		public bool PositionFlag
+		public bool EnablePulseGate
 		{
 			get
 			{

@@ -398,7 +398,7 @@ namespace SolleTix.Engine
 
 		public VerifyResultCollection DownloadPattern(string patternName ,bool skipCorrection)
 		{
-			this.VerifyFMVersion();
+			this.VerifyFWVersion();
 
 			HWLimit.UserDefinedDelay = _eventDelay_Sec;
 			if(!this.HasOption(_appinfo.AppID) )
@@ -818,7 +818,7 @@ namespace SolleTix.Engine
 			this.RefPulseLibrary.CleanDirt();
 		}
 
-		private void VerifyFMVersion()
+		private void VerifyFWVersion()
 		{
 			if (this.SG.IsEVSGC())
 			{
@@ -828,13 +828,13 @@ namespace SolleTix.Engine
 			{
 				this._appinfo.MinimumFirmwareVersion = "C.03.05";
 			}
-			if (!this._appinfo.IsFirmwareVersionSupported( GetFMVersion( this.SG )))
+			if (!this._appinfo.IsFirmwareVersionSupported( GetFWVersion( this.SG )))
 			{
 				throw new Exceptions.FWNotSupportedException(this._appinfo.MinimumFirmwareVersion);
 			}
 		}
 
-		private string GetFMVersion(SignalGenerator sg)
+		private string GetFWVersion(SignalGenerator sg)
 		{
 			verifySG( sg );
 
