@@ -349,8 +349,7 @@ namespace SolleTix.Engine
 			double peak=GetPeak();
 			if (peak==0)
 				return;
-			double p=scale/peak;
-			Factoring(p);
+			Factoring(scale/peak);
 		}
 		#endregion
 

@@ -113,7 +113,6 @@ namespace SolleTix.Engine {
         }
 
         public ArbData GetOnTimeData(){
-            long result = this.OnTimeSamples;
             ArbData data = new ArbData();
             int i = 0;
             int len = _subUnitList.Count;
@@ -144,8 +143,7 @@ namespace SolleTix.Engine {
                     position += pulse.TotalNSamples;
                 }
 
-                long[] result = (long[])positions.ToArray(typeof(long));
-                return result;
+                return (long[])positions.ToArray(typeof(long));
             }
         }
 
@@ -161,8 +159,7 @@ namespace SolleTix.Engine {
                     }
                 }
 
-                int[] data2 = (int[])result.ToArray(typeof(int));
-                return data2;
+                return (int[])result.ToArray(typeof(int));
             }
         }
 

@@ -67,20 +67,20 @@ namespace SolleTix.Engine
             }
 
             //Estimate the size of rising,faling and plat zone. 
-            int RiseSize = (int)System.Math.Round((double)expSize * this.RiseTimeSec / FullWidthSec);
-            int FallSize = (int)System.Math.Round((double)expSize * this.FallTimeSec / FullWidthSec);
+            int RiseSize = (int)System.Math.Round(expSize * this.RiseTimeSec / FullWidthSec);
+            int FallSize = (int)System.Math.Round(expSize * this.FallTimeSec / FullWidthSec);
             int PlatSize = expSize - RiseSize - FallSize;
 
             IQData target = new IQData(expSize, samplingRateHz);
 
             //Rising and faling.
-            double step = 3.1415926 / (double)RiseSize;
+            double step = 3.1415926 / RiseSize;
             double shift = 1.5707963;
 
             //Rising edge
             for (int i = 0; i < RiseSize; i++)
             {
-                target.I[i] = Amplitude * (System.Math.Sin(step * (double)i - shift) + 1) / 2.0;
+                target.I[i] = Amplitude * (System.Math.Sin(step * i - shift) + 1) / 2.0;
                 target.Q[i] = target.I[i];
             }
 
@@ -95,11 +95,11 @@ namespace SolleTix.Engine
 
             //sine falling zone.
             int index = 0;
-            step = 3.1415926 / (double)FallSize;
+            step = 3.1415926 / FallSize;
 
             for (int i = expSize - 1; i > T1 - 1; i--)
             {
-                target.I[i] = Amplitude * (System.Math.Sin(step * (double)index - shift) + 1) / 2.0;
+                target.I[i] = Amplitude * (System.Math.Sin(step * index - shift) + 1) / 2.0;
                 target.Q[i] = target.I[i];
                 index++;
             }

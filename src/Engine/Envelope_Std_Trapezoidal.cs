@@ -68,15 +68,15 @@ namespace SolleTix.Engine
             double FullWidthSec = this.FullWidthSec;
 
             //Estimate the size of rising,faling and plat zone. 
-            int RiseSize = (int)System.Math.Round((double)expSize * this.RiseTimeSec / FullWidthSec);
-            int FallSize = (int)System.Math.Round((double)expSize * this.FallTimeSec / FullWidthSec);
+            int RiseSize = (int)System.Math.Round(expSize * this.RiseTimeSec / FullWidthSec);
+            int FallSize = (int)System.Math.Round(expSize * this.FallTimeSec / FullWidthSec);
             int PlatSize = expSize - RiseSize - FallSize;
 
             IQData target = new IQData(expSize, samplingRateHz);
 
             //Rising and faling.
-            double ri_step = Amplitude / (double)RiseSize;
-            double fa_step = Amplitude / (double)FallSize;
+            double ri_step = Amplitude / RiseSize;
+            double fa_step = Amplitude / FallSize;
             double currentTemp = 0;
 
             //Rising edge

@@ -40,8 +40,8 @@ namespace SolleTix.Engine {
             if ((size < 0)) {
                 throw new Engine.Exceptions.InvalidParameterException(StringResource.SizeLargerThan0);
             }
-            _i = new double[((int)(size))];
-            _q = new double[((int)(size))];
+            _i = new double[size];
+            _q = new double[size];
             SamplingRateHz = samplingRateHz;
         }
         
@@ -82,8 +82,8 @@ namespace SolleTix.Engine {
             if ((size < 0)) {
                 throw new Engine.Exceptions.InvalidParameterException(StringResource.SizeLargerThan0);
             }
-            _i = new double[((int)(size))];
-            _q = new double[((int)(size))];
+            _i = new double[size];
+            _q = new double[size];
         }
         
         public void SetData(double[] i, double[] q) {

@@ -33,7 +33,6 @@ namespace SolleTix.Engine {
 			double err = 0;
 			_estSize = refPulse.GetEstDataSize(samplingRateHz, out err);
 			_errorPts = err * samplingRateHz;
-			_refPulse = refPulse;
 		}
 
 		public bool IsEqualTo(CompressionWFMDataBlock block)

@@ -468,12 +468,7 @@ namespace SolleTix.Engine
 		{
 			get
 			{
-				bool bRet = false;
-				
-                if (this.RefNameExist && !this.HasCircularReference)
-                    bRet = true;
-
-				return bRet;
+				return this.RefNameExist && !this.HasCircularReference;
 			}
 		}
 

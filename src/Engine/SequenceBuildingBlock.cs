@@ -132,7 +132,7 @@ namespace SolleTix.Engine
 		public void GetData( SignalProperties sigProp, ArbData data )
 		{
 			ArbData preambleAndOnTimeData = new ArbData();
-			preambleAndOnTimeData.Add( (long)PreFixOfOnTime );
+			preambleAndOnTimeData.Add( PreFixOfOnTime );
 			preambleAndOnTimeData.Add( RefCompressionUnit.GetOnTimeData() );
 			// this data includes fft filter tail of on-time data
 			long postPostFix = NSamples - preambleAndOnTimeData.Length;

@@ -66,10 +66,10 @@ namespace SolleTix.Engine
 					double real		= _waveform[k].Real;
 					double imag		= _waveform[k].Imaginary;
 					byte marker		= _waveform.GetMarkerByte(k);
-					int m1			= (marker & (int)(1<<0))>0?1:0;
-					int m2			= (marker & (int)(1<<1))>0?1:0;
-					int m3			= (marker & (int)(1<<2))>0?1:0;
-					int m4			= (marker & (int)(1<<3))>0?1:0;
+					int m1			= (marker & (1<<0))>0?1:0;
+					int m2			= (marker & (1<<1))>0?1:0;
+					int m3			= (marker & (1<<2))>0?1:0;
+					int m4			= (marker & (1<<3))>0?1:0;
 					writer.WriteLine( "{0}\t{1}\t{2}\t{3}\t{4}\t{5}", real, imag, 
 						m1, m2, m3, m4 );
 				}

@@ -47,8 +47,7 @@ namespace SolleTix.Engine
 			}
 			set
 			{
-				JitterType jitterType=value;
-				switch (jitterType)
+				switch (value)
 				{
 					case JitterType.Gaussian:
 						Source=new Noise_Gaussian();
@@ -86,8 +85,7 @@ namespace SolleTix.Engine
 		public double GetNextValueSec()
 		{
 			if (Source==null) return 0.0;
-			double next=Source.Next;
-			return this.DeviationSec*next;
+			return this.DeviationSec*Source.Next;
 		}
 		#endregion
 		#region Private properties

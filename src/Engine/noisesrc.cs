@@ -77,7 +77,7 @@ namespace SolleTix.Engine
 				{
 					val=val+_UniformSource.NextDouble();
 				}
-				val-=(double)_nItr/2.0;
+				val-=_nItr/2.0;
 				return val;
 			}
 		}
