@@ -92,7 +92,7 @@ namespace SolleTix.Engine
         public virtual int EstProfieSize(double samplingRateHz, out double errorSec)
         {
             int size = (int)System.Math.Round(this.FullWidthSec * samplingRateHz);
-            errorSec = 1.0 * size / samplingRateHz - this.FullWidthSec;
+            errorSec = size / samplingRateHz - this.FullWidthSec;
             return size;
         }
 

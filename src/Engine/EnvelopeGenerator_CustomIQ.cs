@@ -65,7 +65,7 @@ namespace SolleTix.Engine
         /// <returns>An envelope instance.</returns>
         protected override Envelope GetNewEnvelopeInstance()
         {
-            return new Envelope_CustomIQ((Envelope)this.Template);
+            return new Envelope_CustomIQ(this.Template);
         }
 
         /// <summary>

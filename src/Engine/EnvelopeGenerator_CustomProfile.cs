@@ -65,7 +65,7 @@ namespace SolleTix.Engine
         /// <returns>An envelope instance.</returns>
         protected override Envelope GetNewEnvelopeInstance()
         {
-            return new Envelope_Custom((Envelope)this.Template);
+            return new Envelope_Custom(this.Template);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace SolleTix.Engine
             if (size < 0)
                 throw new InvalidParameterException(StringResource.SizeLargerThan0);
 
-            _data = new double[(uint)size];
+            _data = new double[size];
             this.SamplingRateHz = samplingRate;
         }
 
@@ -277,7 +277,7 @@ namespace SolleTix.Engine
             if (size < 0)
                 throw new InvalidParameterException(StringResource.SizeLargerThan0);
 
-            _data = new double[(uint)size];
+            _data = new double[size];
             SetDirty();
         }
 

@@ -178,10 +178,8 @@ namespace SolleTix.Engine
         protected override IQData Apply(IQData data)
         {
             IQData retVal = new IQData(data);
-            double[] dA = retVal.I;
-            double[] dB = retVal.Q;
-            ArrayMath.Multiply(dA, LinearScale).CopyTo(dA, 0);
-            ArrayMath.Multiply(dB, LinearScale).CopyTo(dB, 0);
+            ArrayMath.Multiply(retVal.I, LinearScale).CopyTo(retVal.I, 0);
+            ArrayMath.Multiply(retVal.Q, LinearScale).CopyTo(retVal.Q, 0);
             return retVal;
         }
     }
@@ -481,7 +479,6 @@ namespace SolleTix.Engine
         protected IQData ApplyOffset(IQData data, double offsetHz)
         {
             double w = 2 * Math.PI * offsetHz;
-            double ts = 1 / data.SamplingRateHz;
             IQData retVal = new IQData(data);
             for (int i = 0; i < data.Length; i++)
             {
@@ -498,10 +495,7 @@ namespace SolleTix.Engine
 
         protected void ApplyOffset(ref IQData data, int startIndex, int length, double offsetHz, double initPhase_Rad, ref double nextPhase_Rad)
         {
-#pragma warning disable 219
             double w = 2 * Math.PI * offsetHz;
-            double ts = 1 / data.SamplingRateHz;
-#pragma warning restore 219
 
             int endIndex = length + startIndex;
             int j = 0;

@@ -138,7 +138,7 @@ namespace SolleTix.Engine
 			get
 			{
 				if( Count == 0 ) return null;
-				return (SGSequenceDescriptorItem)(this[Count-1]);
+				return this[Count-1];
 			}
 		}
 	}

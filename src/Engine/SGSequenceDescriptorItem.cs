@@ -50,18 +50,12 @@ namespace SolleTix.Engine
 
 		public string ToSCPI()
 		{
-			string line = "";
-			string lineFormat =",{0},{1},{2},{3}";
-			line = String.Format(lineFormat, Start, Length, NRepeat, "M2M3M4");  // M1 is excluded.
-			return line;
+			return String.Format(",{0},{1},{2},{3}", Start, Length, NRepeat, "M2M3M4");  // M1 is excluded.
 		}
 
 		public string ToSCPI(string MarkerFlag)
 		{
-			string line = "";
-			string lineFormat =",{0},{1},{2},{3}";
-			line = String.Format(lineFormat, Start, Length, NRepeat, MarkerFlag);
-			return line;
+			return String.Format(",{0},{1},{2},{3}", Start, Length, NRepeat, MarkerFlag);
 		}
 
 		public bool HasSignalStart
