@@ -50,7 +50,7 @@ namespace SolleTix.Engine
 
 		public string ToSCPI()
 		{
-			return String.Format(",{0},{1},{2},{3}", Start, Length, NRepeat, "M2M3M4");  // M1 is excluded.
+			return ToSCPI("M2M3M4");  // M1 is excluded.
 		}
 
 		public string ToSCPI(string MarkerFlag)
